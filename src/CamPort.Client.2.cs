@@ -1,0 +1,563 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+
+/// <summary>
+/// Scene document that is serialized as JSON. A new instance passes Validate as is: version 1,
+/// 1920x1080 at 30 fps, and no sources.
+/// </summary>
+public sealed class Project
+{
+    public int Version { get; set; }
+    public int Width { get; set; }
+    public int Height { get; set; }
+    public int Fps { get; set; }
+    public List<Source> Sources { get; set; }
+
+    public Project()
+    {
+        Version = 1;
+        Width = 1920;
+        Height = 1080;
+        Fps = 30;
+        Sources = new List<Source>();
+    }
+
+    /// <summary>
+    /// Throws InvalidDataException on the first rule broken. Width and height must be even, and fps
+    /// must be one of 24, 25, 30 or 60. Runs on every save and load, so a file that fails here is
+    /// never written or returned.
+    /// </summary>
+    public void Validate()
+    {
+        if (Version != 1 || Width < 320 || Width > 3840 || Height < 240 || Height > 2160 || (Width % 2) != 0 || (Height % 2) != 0 || (Fps != 24 && Fps != 25 && Fps != 30 && Fps != 60))
+            throw new InvalidDataException("Unsupported project video settings.");
+        // The null test must stay before Count, or a JSON file with "Sources": null would throw
+        // NullReferenceException instead of InvalidDataException.
+        if (Sources == null || Sources.Count > 32)
+            throw new InvalidDataException("A project supports at most 32 sources.");
+        HashSet<string> names = new HashSet<string>();
+        foreach (Source item in Sources)
+        {
+            // A null entry, a blank name, a null Settings and a repeated name all end here with
+            // the same message. Names are compared case-sensitively, so "Cam" and "cam" may
+            // coexist.
+            if (item == null || string.IsNullOrWhiteSpace(item.Name) || !names.Add(item.Name) || item.Settings == null)
+                throw new InvalidDataException("Source names must be unique.");
+            if (Array.IndexOf(new string[] { "camport_source", "image_source", "text_gdiplus_v3", "ffmpeg_source", "wasapi_input_capture", "wasapi_output_capture", "monitor_capture", "dshow_input" }, item.Type) < 0)
+                throw new InvalidDataException("Unsupported source type.");
+            float[] values = new float[] { item.X, item.Y, item.Width, item.Height, item.Rotation, item.Volume, item.Brightness, item.Contrast, item.Saturation };
+            // NaN must be rejected here because every comparison with NaN is false, so the range
+            // checks below would let it through.
+            foreach (float value in values)
+            {
+                if (float.IsNaN(value) || float.IsInfinity(value)) throw new InvalidDataException("Invalid source transform.");
+            }
+            if (item.Width <= 0 || item.Height <= 0 || item.Width > 16384 || item.Height > 16384 || item.Volume < 0 || item.Volume > 2f || item.CropLeft < 0 || item.CropRight < 0 || item.CropTop < 0 || item.CropBottom < 0)
+                throw new InvalidDataException("Invalid source dimensions or volume.");
+            if (item.Type == "camport_source")
+            {
+                int port;
+                // A missing port defaults to "4747". Non-numeric text or a value outside
+                // 1024..65534 is rejected.
+                if (!int.TryParse(item.Value("port", "4747"), out port) || port < 1024 || port > 65534)
+                    throw new InvalidDataException("Invalid phone port.");
+                // Defaults to "wifi". An explicit empty string is rejected, and only letters,
+                // digits and . _ - : may appear.
+                string serial = item.Value("selected_device", "wifi");
+                if (string.IsNullOrEmpty(serial))
+                    throw new InvalidDataException("Invalid USB serial.");
+                foreach (char ch in serial)
+                {
+                    if (!char.IsLetterOrDigit(ch) && ch != '.' && ch != '_' && ch != '-' && ch != ':')
+                        throw new InvalidDataException("Invalid USB serial.");
+                }
+                // CheckHostName accepts DNS names as well as IPv4 literals. Only IPv6 and
+                // unparseable text are refused.
+                UriHostNameType host = Uri.CheckHostName(item.Value("ip_address", "127.0.0.1"));
+                if (host == UriHostNameType.Unknown || host == UriHostNameType.IPv6)
+                    throw new InvalidDataException("Invalid IPv4 host.");
+            }
+        }
+    }
+}
+
+internal static class Storage
+{
+    /// <summary>
+    /// Documents over 4 MB of JSON make Serialize and Deserialize throw instead of loading.
+    /// </summary>
+    internal static readonly JavaScriptSerializer Json = new JavaScriptSerializer { MaxJsonLength = 4 * 1024 * 1024 };
+    internal static string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CamPort.Client");
+
+    /// <summary>
+    /// Validates before touching disk. The JSON goes to "path.tmp" first and is then swapped in
+    /// with Replace or Move, so a failed write leaves any earlier file at path unchanged.
+    /// </summary>
+    internal static void Save(string path, Project project)
+    {
+        project.Validate();
+        string tmp = path + ".tmp";
+        File.WriteAllText(tmp, Json.Serialize(project), System.Text.Encoding.UTF8);
+        if (File.Exists(path)) File.Replace(tmp, path, null);
+        else File.Move(tmp, path);
+    }
+
+    internal static Project Load(string path)
+    {
+        // A file holding the JSON literal null deserializes to null, which the next line turns
+        // into InvalidDataException.
+        Project project = Json.Deserialize<Project>(File.ReadAllText(path));
+        if (project == null) throw new InvalidDataException("Empty project.");
+        project.Validate();
+        return project;
+    }
+}
+
+internal static class Native
+{
+    private const string Dll = "camport-engine.dll";
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    internal static extern void cp_diagnostics(string log, string crashes);
+
+    [DllImport("kernel32", CharSet = CharSet.Unicode)]
+    internal static extern bool SetDefaultDllDirectories(uint flags);
+
+    [DllImport("kernel32", CharSet = CharSet.Unicode)]
+    internal static extern IntPtr AddDllDirectory(string path);
+
+    [DllImport("kernel32", CharSet = CharSet.Unicode)]
+    internal static extern IntPtr LoadLibraryEx(string path, IntPtr file, uint flags);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern IntPtr cp_error();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_init(IntPtr window, byte[] root, byte[] plugin, byte[] pluginData, byte[] config, int width, int height, int fps);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_resize(int width, int height);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_add(byte[] type, byte[] name, byte[] json);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_remove(int index);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_visible(int index, int visible);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_transform(int index, float x, float y, float w, float h, float rotation, int mirror, int left, int top, int right, int bottom);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_order(int index, int direction);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_volume(int index, float volume, int muted);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_filter(int index, float brightness, float contrast, float saturation, int chroma);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_virtual(int start);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_virtual_active();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_record(byte[] path);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_record_stop();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_record_active();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern IntPtr cp_record_error();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_snapshot_begin();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_snapshot_copy([Out] byte[] pixels, int size);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_snapshot_end();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int cp_source_ready(int index);
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern double cp_fps();
+
+    [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void cp_shutdown();
+
+    /// <summary>
+    /// The native side receives NUL-terminated UTF-8, so every string argument carries an explicit
+    /// trailing "\0".
+    /// </summary>
+    internal static byte[] Utf8(string text) { return System.Text.Encoding.UTF8.GetBytes(text + "\0"); }
+    /// <summary>
+    /// Reads a NUL-terminated UTF-8 string owned by the engine. A null pointer yields "", and the
+    /// memory is not freed here.
+    /// </summary>
+    internal static string Text(IntPtr ptr)
+    {
+        if (ptr == IntPtr.Zero) return "";
+        int length = 0;
+        while (Marshal.ReadByte(ptr, length) != 0) length++;
+        byte[] bytes = new byte[length];
+        Marshal.Copy(ptr, bytes, 0, length);
+        return System.Text.Encoding.UTF8.GetString(bytes);
+    }
+    /// <summary>
+    /// Engine calls return 0 on failure. The message is then fetched from cp_error and raised as
+    /// InvalidOperationException.
+    /// </summary>
+    internal static void Check(int result)
+    {
+        if (result == 0) throw new InvalidOperationException(Text(cp_error()));
+    }
+}
+
+internal static class StudioTheme
+{
+    internal static readonly Color Background = Color.FromArgb(30, 31, 34);
+    internal static readonly Color Panel = Color.FromArgb(39, 40, 44);
+    internal static readonly Color Input = Color.FromArgb(51, 53, 58);
+    internal static readonly Color Muted = Color.FromArgb(160, 166, 178);
+    internal static readonly Color Accent = Color.FromArgb(70, 143, 240);
+
+    internal static void Apply(Form f)
+    {
+        f.BackColor = Panel;
+        f.ForeColor = Color.FromArgb(232, 234, 239);
+        f.Font = new Font("Segoe UI", 9f);
+        f.StartPosition = FormStartPosition.CenterParent;
+        f.Icon = AppIcon();
+        f.ShowIcon = true;
+    }
+
+    internal static Button Button(string text, Action action)
+    {
+        Button b = new Button { Text = text, AutoSize = false, Width = 120, Height = 32, FlatStyle = FlatStyle.Flat, BackColor = Input, ForeColor = Color.White, Cursor = Cursors.Hand, Margin = new Padding(4) };
+        b.FlatAppearance.BorderSize = 0;
+        b.Click += delegate { action(); };
+        return b;
+    }
+
+    internal static Image Logo()
+    {
+        using (Stream stream = typeof(StudioTheme).Assembly.GetManifestResourceStream("CamPort.Logo"))
+        {
+            // The stream is closed on return while the Bitmap lives on. Returns null when the
+            // resource is absent.
+            return stream == null ? null : new Bitmap(stream); // the caller owns and must dispose it
+        }
+    }
+
+    internal static Icon AppIcon()
+    {
+        using (Stream stream = typeof(StudioTheme).Assembly.GetManifestResourceStream("CamPort.Icon"))
+        using (Icon resource = stream == null ? null : new Icon(stream))
+        {
+            // Both branches clone: the resource icon is disposed by the using block, and
+            // SystemIcons.Application is a shared instance. The caller owns the result.
+            return resource == null ? (Icon)SystemIcons.Application.Clone() : (Icon)resource.Clone();
+        }
+    }
+}
+
+internal sealed class StudioComboBox : ComboBox
+{
+    internal StudioComboBox()
+    {
+        DropDownStyle = ComboBoxStyle.DropDownList;
+        DrawMode = DrawMode.OwnerDrawFixed;
+        FlatStyle = FlatStyle.Flat;
+        ItemHeight = 24;
+        BackColor = StudioTheme.Input;
+        ForeColor = Color.White;
+        SetStyle(ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer, true);
+    }
+
+    /// <summary>
+    /// With UserPaint set, the whole closed face is drawn here. The text stops 34 px short of the
+    /// right edge to leave room for the arrow centred 17 px in, which points up while the list is
+    /// open.
+    /// </summary>
+    protected override void OnPaint(PaintEventArgs e)
+    {
+        e.Graphics.Clear(Enabled ? StudioTheme.Input : StudioTheme.Panel);
+        TextRenderer.DrawText(e.Graphics, L.T(GetItemText(SelectedItem)), Font, new Rectangle(8, 0, Math.Max(0, Width - 34), Height), Enabled ? ForeColor : StudioTheme.Muted, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter);
+        using (Pen pen = new Pen(StudioTheme.Muted, 1.2f))
+        {
+            int x = Width - 17, y = Height / 2;
+            e.Graphics.DrawLines(pen, DroppedDown ? new[] { new Point(x - 5, y + 2), new Point(x, y - 3), new Point(x + 5, y + 2) } : new[] { new Point(x - 5, y - 2), new Point(x, y + 3), new Point(x + 5, y - 2) });
+        }
+        if (Focused && !DroppedDown) ControlPaint.DrawFocusRectangle(e.Graphics, new Rectangle(2, 2, Width - 4, Height - 4), ForeColor, BackColor);
+    }
+
+    protected override void OnDrawItem(DrawItemEventArgs e)
+    {
+        // Index is -1 when there is no item to draw, for example with an empty list.
+        if (e.Index < 0) return;
+        using (SolidBrush brush = new SolidBrush((e.State & DrawItemState.Selected) != 0 ? Color.FromArgb(42, 130, 211) : StudioTheme.Input))
+            e.Graphics.FillRectangle(brush, e.Bounds);
+        TextRenderer.DrawText(e.Graphics, L.T(GetItemText(Items[e.Index])), Font, new Rectangle(e.Bounds.X + 7, e.Bounds.Y, e.Bounds.Width - 12, e.Bounds.Height), ForeColor, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter);
+    }
+    /// <summary>
+    /// UserPaint does not repaint on these state changes by itself, so the selection text, the
+    /// arrow direction and the focus rectangle would go stale without Invalidate.
+    /// </summary>
+    protected override void OnSelectedIndexChanged(EventArgs e) { base.OnSelectedIndexChanged(e); Invalidate(); }
+    protected override void OnDropDown(EventArgs e) { base.OnDropDown(e); Invalidate(); }
+    protected override void OnDropDownClosed(EventArgs e) { base.OnDropDownClosed(e); Invalidate(); }
+    protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); Invalidate(); }
+    protected override void OnLostFocus(EventArgs e) { base.OnLostFocus(e); Invalidate(); }
+}
+
+internal sealed class StudioCheckBox : CheckBox
+{
+    internal StudioCheckBox()
+    {
+        SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
+        Height = 28;
+        Cursor = Cursors.Hand;
+    }
+
+    protected override void OnPaint(PaintEventArgs e)
+    {
+        e.Graphics.Clear(BackColor);
+        // The box is 14 px at 96 DPI and scales with DPI, never below 12. At 144 DPI it is 21 px.
+        int size = Math.Max(12, (int)(14 * e.Graphics.DpiX / 96f));
+        Rectangle box = new Rectangle(2, (Height - size) / 2, size, size);
+        using (SolidBrush fill = new SolidBrush(Checked ? Color.FromArgb(230, 230, 230) : Color.FromArgb(31, 31, 31))) e.Graphics.FillRectangle(fill, box);
+        using (Pen pen = new Pen(Enabled ? Color.Silver : StudioTheme.Muted)) e.Graphics.DrawRectangle(pen, box);
+        if (Checked)
+        {
+            e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+            using (Pen pen = new Pen(Color.FromArgb(55, 55, 55), 2f))
+                e.Graphics.DrawLines(pen, new[] { new Point(box.Left + 3, box.Top + size / 2), new Point(box.Left + size / 2 - 1, box.Bottom - 3), new Point(box.Right - 2, box.Top + 3) });
+        }
+        TextRenderer.DrawText(e.Graphics, Text, Font, new Rectangle(box.Right + 7, 0, Math.Max(0, Width - box.Right - 7), Height), Enabled ? ForeColor : StudioTheme.Muted, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter);
+        if (Focused) ControlPaint.DrawFocusRectangle(e.Graphics, ClientRectangle);
+    }
+}
+
+/// <summary>
+/// Wraps a borderless TextBox so that Padding can act as an inner margin. Text and TextChanged are
+/// forwarded, so callers handle this control as if it were the TextBox.
+/// </summary>
+internal sealed class StudioTextBox : UserControl
+{
+    private readonly TextBox edit = new TextBox { BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, BackColor = Color.FromArgb(31, 31, 31), ForeColor = Color.White };
+
+    internal StudioTextBox()
+    {
+        BackColor = edit.BackColor;
+        Padding = new Padding(8, 6, 8, 5);
+        Height = 30;
+        Controls.Add(edit);
+        edit.TextChanged += delegate { OnTextChanged(EventArgs.Empty); };
+    }
+
+    public override string Text
+    {
+        get { return edit.Text; }
+        set { edit.Text = value; }
+    }
+
+    protected override void OnFontChanged(EventArgs e)
+    {
+        base.OnFontChanged(e);
+        if (edit != null)
+        {
+            edit.Font = Font;
+            Height = edit.PreferredHeight + 12;
+        }
+    }
+}
+
+internal sealed class StudioNumber : UserControl
+{
+    private readonly NumericUpDown edit = new NumericUpDown { BorderStyle = BorderStyle.None, BackColor = Color.FromArgb(31, 31, 31), ForeColor = Color.White };
+    private readonly Panel arrows = new Panel { Dock = DockStyle.Right, Width = 20 };
+
+    internal decimal Value
+    {
+        get { return edit.Value; }
+        set { edit.Value = value; }
+    }
+
+    internal StudioNumber(decimal value, decimal min, decimal max, int decimals)
+    {
+        BackColor = edit.BackColor;
+        Height = 30;
+        Padding = new Padding(8, 5, 0, 4);
+        // Minimum and Maximum must be set before Value, and value is clamped into range, because
+        // NumericUpDown throws when Value falls outside its range. The Value setter above does not
+        // clamp.
+        edit.Minimum = min;
+        edit.Maximum = max;
+        edit.DecimalPlaces = decimals;
+        edit.Increment = decimals > 0 ? 0.05M : 1M;
+        edit.Value = Math.Max(min, Math.Min(max, value));
+        edit.Dock = DockStyle.Fill;
+        // Fill is added before the right-docked panel, so the panel claims its 20 px strip first
+        // and the editor takes the rest.
+        Controls.Add(edit);
+        Controls.Add(arrows);
+        // Controls[0] is NumericUpDown's built-in spin buttons. They are hidden and replaced by
+        // the painted arrows panel.
+        edit.Controls[0].Visible = false;
+        arrows.Cursor = Cursors.Hand;
+        arrows.Paint += delegate(object s, PaintEventArgs e)
+        {
+            using (Pen pen = new Pen(Color.Silver))
+            {
+                int x = arrows.Width / 2, y = arrows.Height / 4;
+                e.Graphics.DrawLines(pen, new[] { new Point(x - 4, y + 2), new Point(x, y - 2), new Point(x + 4, y + 2) });
+                y = arrows.Height * 3 / 4;
+                e.Graphics.DrawLines(pen, new[] { new Point(x - 4, y - 2), new Point(x, y + 2), new Point(x + 4, y - 2) });
+            }
+        };
+        arrows.MouseDown += delegate(object s, MouseEventArgs e)
+        {
+            edit.Focus();
+            // A click in the top half steps up and one in the bottom half steps down, by
+            // Increment: 1, or 0.05 when decimals are shown.
+            if (e.Y < arrows.Height / 2) edit.UpButton(); else edit.DownButton();
+        };
+    }
+}
+
+internal sealed class VolumeFader : Control
+{
+    /// <summary>
+    /// 20*log10(2), the dB value of the top gain of 2. The scale therefore runs from -60 dB to
+    /// about +6.02 dB.
+    /// </summary>
+    private const double MaxDb = 6.020599913;
+    private float gain = 1f;
+
+    internal event EventHandler GainChanged;
+
+    internal VolumeFader()
+    {
+        Height = 40;
+        TabStop = true;
+        Cursor = Cursors.Hand;
+        AccessibleName = "Ses düzeyi";
+        AccessibleRole = AccessibleRole.Slider;
+        SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.Selectable | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
+    }
+
+    internal float Gain
+    {
+        get { return gain; }
+        set
+        {
+            // Gain is clamped to 0..2. Changes under 1e-6 are ignored, so GainChanged fires only
+            // on real changes, including during a drag.
+            float clamped = Math.Max(0f, Math.Min(2f, value));
+            if (Math.Abs(clamped - gain) < 1e-06) return;
+            gain = clamped;
+            AccessibleDescription = DbText;
+            Invalidate();
+            if (GainChanged != null) GainChanged(this, EventArgs.Empty);
+        }
+    }
+
+    internal string DbText
+    {
+        // Gain 0 shows minus infinity. Gain 0.5 gives "-6.0 dB" and gain 2 gives "6.0 dB".
+        get { return gain <= 0f ? "−∞ dB" : (20.0 * Math.Log10(gain)).ToString("0.0") + " dB"; }
+    }
+
+    /// <summary>
+    /// Maps -60..MaxDb linearly onto x = 9..Width-9, with anything below -60 pinned to the left
+    /// end. At Width 418, 0 dB lands at 9 + (60/66.02)*400 = 372.
+    /// </summary>
+    private int Position(double db)
+    {
+        return 9 + (int)(((Math.Max(-60.0, db) + 60.0) / (MaxDb + 60.0)) * Math.Max(1, Width - 18));
+    }
+
+    protected override void OnPaint(PaintEventArgs e)
+    {
+        e.Graphics.Clear(BackColor);
+        int y = Height - 12;
+        using (Font tiny = new Font("Segoe UI", 6.5f))
+        {
+            // Below 430 px, labels every 5 dB would overlap, so the step doubles. Labels only go
+            // up to 0; the +6 dB headroom has none.
+            int step = Width < 430 ? 10 : 5;
+            for (int db = -60; db <= 0; db += step)
+            {
+                int x = Position(db);
+                TextRenderer.DrawText(e.Graphics, db.ToString(), tiny, new Rectangle(x - 13, 0, 26, 14), StudioTheme.Muted, TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPadding);
+            }
+        }
+        // Gain 0 is drawn at the -60 dB position, which is the same left end as silence.
+        int thumb = Position(gain == 0f ? -60.0 : 20.0 * Math.Log10(gain));
+        using (Pen track = new Pen(Color.FromArgb(66, 68, 73), 4f)) e.Graphics.DrawLine(track, 9, y, Width - 9, y);
+        using (Pen fill = new Pen(Color.FromArgb(52, 119, 208), 4f)) e.Graphics.DrawLine(fill, 9, y, thumb, y);
+        e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+        using (SolidBrush brush = new SolidBrush(Color.FromArgb(63, 137, 234))) e.Graphics.FillRectangle(brush, thumb - 8, y - 5, 16, 10);
+        using (Pen pen = new Pen(Color.FromArgb(111, 171, 245))) e.Graphics.DrawRectangle(pen, thumb - 8, y - 5, 16, 10);
+        // Starts at y=17 to sit below the 14 px label row.
+        if (Focused) ControlPaint.DrawFocusRectangle(e.Graphics, new Rectangle(1, 17, Width - 2, Height - 18));
+    }
+
+    private void SetFromMouse(int x)
+    {
+        // The inverse of Position. Only the exact left end maps to gain 0; anything else maps to
+        // at least 10^-3 (-60 dB).
+        double fraction = Math.Max(0.0, Math.Min(1.0, (x - 9.0) / Math.Max(1, Width - 18)));
+        Gain = fraction == 0.0 ? 0f : (float)Math.Pow(10.0, ((-60.0 + fraction * (MaxDb + 60.0)) / 20.0));
+    }
+
+    protected override void OnMouseDown(MouseEventArgs e)
+    {
+        base.OnMouseDown(e);
+        if (e.Button != MouseButtons.Left) return;
+        Focus();
+        // Capture keeps the drag following the mouse outside the control until the button is
+        // released.
+        Capture = true;
+        SetFromMouse(e.X);
+    }
+    protected override void OnMouseMove(MouseEventArgs e) { base.OnMouseMove(e); if (Capture) SetFromMouse(e.X); }
+    protected override void OnMouseUp(MouseEventArgs e) { base.OnMouseUp(e); Capture = false; }
+    protected override bool IsInputKey(Keys key)
+    {
+        // Without this, the arrow keys would move focus to the next control instead of reaching
+        // OnKeyDown.
+        return key == Keys.Left || key == Keys.Right || key == Keys.Up || key == Keys.Down || base.IsInputKey(key);
+    }
+    protected override void OnKeyDown(KeyEventArgs e)
+    {
+        base.OnKeyDown(e);
+        double db = gain == 0f ? -60.0 : 20.0 * Math.Log10(gain);
+        // Arrow keys move 1 dB. Stepping down from at or below -59 dB snaps to silence, and
+        // stepping up from silence goes to -59 dB (gain ~0.00112). Going above +6 dB is stopped by
+        // the clamp in Gain.
+        if (e.KeyCode == Keys.Home) Gain = 0f;
+        else if (e.KeyCode == Keys.End) Gain = 2f;
+        else if (e.KeyCode == Keys.Left || e.KeyCode == Keys.Down) Gain = db <= -59.0 ? 0f : (float)Math.Pow(10.0, (db - 1.0) / 20.0);
+        else if (e.KeyCode == Keys.Right || e.KeyCode == Keys.Up) Gain = (float)Math.Pow(10.0, (db + 1.0) / 20.0);
+        else return;
+        e.Handled = true;
+        e.SuppressKeyPress = true;
+    }
+}
