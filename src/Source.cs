@@ -11,7 +11,7 @@ public sealed class Source
  /// Defaults describe a visible 1920×1080 camera source at full volume with no crop or colour
  /// changes.
  /// </summary>
- public Source(){Name="Camera";Type="velvilio_source";Settings=new Dictionary<string,object>();Visible=true;Width=1920;Height=1080;Volume=1;}
+ public Source(){Name="Camera";Type="camport_source";Settings=new Dictionary<string,object>();Visible=true;Width=1920;Height=1080;Volume=1;}
  public override string ToString()=>(Visible?"●  ":"○  ")+Name;
  /// <summary>
  /// Settings values of any type are returned as strings. The fallback is used only when the key is
