@@ -131,7 +131,7 @@ internal sealed class Client : StudioForm
  void AddOther(){using(var f=new Fields("Kaynak ekle")){f.Choice("type","Kaynak türü",new[]{"Görüntü / logo","Video dosyası","Metin","Mikrofon","Sistem sesi","Ekran"},"Görüntü / logo");
    f.TextField("name","Kaynak adı",L.T("Yeni kaynak"));f.TextField("text","Metin içeriği","CamPort");
    if(f.ShowDialog(this)!=DialogResult.OK)return;var s=new Source{Name=f.Str("name")};if(string.IsNullOrWhiteSpace(s.Name))throw new InvalidOperationException("Kaynak adı boş olamaz.");
-   switch(f.Str("type")){case "Görüntü / logo":case "Video dosyası":bool image=f.Str("type")=="Görüntü / logo";using(var dialog=new OpenFileDialog{Filter=image?"Görüntü|*.png;*.jpg;*.jpeg;*.bmp;*.gif":"Video|*.mp4;*.mkv;*.mov;*.webm;*.avi"}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;s.Type=image?"image_source":"ffmpeg_source";s.Settings[image?"file":"local_file"]=dialog.FileName;if(!image){s.Settings["is_local_file"]=true;s.Settings["looping"]=true;}}break;
+   switch(f.Str("type")){case "Görüntü / logo":case "Video dosyası":bool image=f.Str("type")=="Görüntü / logo";using(var dialog=new OpenFileDialog{Filter=image?L.T("Görüntü|*.png;*.jpg;*.jpeg;*.bmp;*.gif"):L.T("Video|*.mp4;*.mkv;*.mov;*.webm;*.avi")}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;s.Type=image?"image_source":"ffmpeg_source";s.Settings[image?"file":"local_file"]=dialog.FileName;if(!image){s.Settings["is_local_file"]=true;s.Settings["looping"]=true;}}break;
     case "Metin":s.Type="text_gdiplus_v3";s.Settings["text"]=f.Str("text");s.Settings["font"]=new System.Collections.Generic.Dictionary<string,object>{{"face","Segoe UI"},{"size",72},{"flags",1}};break;
     case "Mikrofon":s.Type="wasapi_input_capture";s.Settings["device_id"]="default";break;
     case "Sistem sesi":s.Type="wasapi_output_capture";s.Settings["device_id"]="default";break;
@@ -261,12 +261,12 @@ internal sealed class Client : StudioForm
   }
   Save();
  }}
- void Export(){using(var dialog=new SaveFileDialog{Filter="CamPort projesi|*.camport.json",FileName="Studio.camport.json"})if(dialog.ShowDialog(this)==DialogResult.OK)Storage.Save(dialog.FileName,project);}
+ void Export(){using(var dialog=new SaveFileDialog{Filter=L.T("CamPort projesi|*.camport.json"),FileName="Studio.camport.json"})if(dialog.ShowDialog(this)==DialogResult.OK)Storage.Save(dialog.FileName,project);}
  /// <summary>
  /// The file is loaded before the engine is shut down, so an unreadable file leaves the current
  /// project running.
  /// </summary>
- void Import(){if(Native.cp_record_active()!=0||Native.cp_virtual_active()!=0)throw new InvalidOperationException("Önce kayıt ve sanal kamerayı durdurun.");using(var dialog=new OpenFileDialog{Filter="CamPort projesi|*.json"}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;var loaded=Storage.Load(dialog.FileName);timer.Stop();Native.cp_shutdown();initialized=false;project=loaded;Initialize();Save();}}
+ void Import(){if(Native.cp_record_active()!=0||Native.cp_virtual_active()!=0)throw new InvalidOperationException("Önce kayıt ve sanal kamerayı durdurun.");using(var dialog=new OpenFileDialog{Filter=L.T("CamPort projesi|*.json")}){if(dialog.ShowDialog(this)!=DialogResult.OK)return;var loaded=Storage.Load(dialog.FileName);timer.Stop();Native.cp_shutdown();initialized=false;project=loaded;Initialize();Save();}}
  void ToggleFullscreen(){if(!fullScreen){previousState=WindowState;FormBorderStyle=FormBorderStyle.None;WindowState=FormWindowState.Maximized;}else{FormBorderStyle=FormBorderStyle.Sizable;WindowState=previousState;}fullScreen=!fullScreen;}
  /// <summary>
  /// Does nothing until the engine is up, because every cp_ query needs it.
@@ -421,6 +421,8 @@ internal sealed class Client : StudioForm
   var menu=new MenuStrip{BackColor=StudioTheme.Panel,ForeColor=ForeColor,Padding=new Padding(12,5,0,5)};
   var file=new ToolStripMenuItem("Dosya");
   file.DropDownItems.Add("Kayıt klasörünü aç",null,((_,__)=>{try{Directory.CreateDirectory(outputFolder);System.Diagnostics.Process.Start("explorer.exe","\""+Path.GetFullPath(outputFolder)+"\"");}catch(Exception ex){Error(ex);}}));
+  file.DropDownItems.Add("Projeyi dışa aktar…",null,((_,__)=>{try{Export();}catch(Exception ex){Error(ex);}}));
+  file.DropDownItems.Add("Projeyi içe aktar…",null,((_,__)=>{try{Import();}catch(Exception ex){Error(ex);}}));
   file.DropDownItems.Add("Ayarlar",null,((_,__)=>{try{Settings();}catch(Exception ex){Error(ex);}}));
   file.DropDownItems.Add("Çıkış",null,((_,__)=>Close()));
   var view=new ToolStripMenuItem("Görünüm");view.DropDownItems.Add("Tam ekran    F11",null,((_,__)=>ToggleFullscreen()));

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// Test helper: the studio window as the start makes it, in a fresh Storage.Folder, with clicks,
+/// waits, and answers for the dialogs that it opens (each answer is tried on every tick until it
+/// returns true; a dialog with no answer left is closed).
+/// </summary>
+sealed class Studio : IDisposable
+{
+ internal static readonly string Root=Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"../../../.."));
+ internal readonly string Folder=Path.Combine(Path.GetTempPath(),"camport-"+Guid.NewGuid().ToString("N"));
+ internal string Output=>Path.Combine(Folder,"out");
+ internal Client Client;
+ internal readonly List<string> Messages=new List<string>();
+ readonly Queue<Func<Form,bool>> answers=new Queue<Func<Form,bool>>();
+ readonly System.Windows.Forms.Timer timer=new System.Windows.Forms.Timer{Interval=50};
+ readonly HashSet<Form> done=new HashSet<Form>();
+ readonly List<Process> processes=new List<Process>();
+ Form current;
+
+ internal Studio(string project=null,bool open=true)
+ {
+  SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+  Directory.CreateDirectory(Folder);Storage.Folder=Folder;File.WriteAllText(Path.Combine(Folder,"output-folder.txt"),Output);
+  if(project!=null)File.WriteAllText(Path.Combine(Folder,"project.json"),project);
+  L.Initialize(Folder);timer.Tick+=Tick;timer.Start();
+  if(open)Open();
+ }
+ internal void Open(){Client=new Client(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"obs"),false);Client.Show();Pump();}
+ void Tick(object sender,EventArgs e)
+ {
+  if(current!=null&&!current.IsDisposed&&current.Visible){if(answers.Count>0&&answers.Peek()(current)){answers.Dequeue();done.Add(current);current=null;}return;}
+  current=Application.OpenForms.Cast<Form>().LastOrDefault(f=>f!=Client&&f.Visible&&!done.Contains(f));
+  if(current==null)return;
+  var text=current.GetType().GetField("msgbox_text",BindingFlags.NonPublic|BindingFlags.Instance)?.GetValue(current);
+  if(text!=null)Messages.Add(current.Text+": "+text);
+  if(answers.Count==0){done.Add(current);var f=current;current=null;f.BeginInvoke(new Action(f.Close));}
+ }
+ /// <summary>Queues an answer for the next dialog.</summary>
+ internal Studio Answer(Func<Form,bool> answer){answers.Enqueue(answer);return this;}
+ /// <summary>Answers a Fields dialog: sets each key to its value, then presses Tamam.</summary>
+ internal Studio Fill(params object[] pairs)=>Answer(f=>{var fields=(Dictionary<string,Control>)typeof(Fields).GetField("fields",BindingFlags.NonPublic|BindingFlags.Instance).GetValue(f);
+  for(int i=0;i<pairs.Length;i+=2){var c=fields[(string)pairs[i]];object v=pairs[i+1];
+   if(c is ComboBox box)box.SelectedItem=v;else if(c is CheckBox check)check.Checked=(bool)v;else if(c is StudioNumber n)n.Value=Convert.ToDecimal(v);else c.Text=(string)v;}
+  Press(f,"Tamam");return true;});
+ /// <summary>Presses the dialog's button with that text (a message box's own buttons too).</summary>
+ internal Studio Reply(string button)=>Answer(f=>{Press(f,button);return true;});
+ internal static void Press(Control root,string text)=>root.BeginInvoke(new Action(Find<Button>(root,text).PerformClick));
+ internal static T Find<T>(Control root,string text=null) where T:Control=>All<T>(root).FirstOrDefault(c=>text==null||c.Text.Replace("&","")==text)??throw new Exception(typeof(T).Name+" not found: "+text);
+ internal static IEnumerable<T> All<T>(Control root) where T:Control{foreach(Control c in root.Controls){if(c is T t)yield return t;foreach(var d in All<T>(c))yield return d;}}
+ internal void Click(string text){Find<Button>(Client,text).PerformClick();Pump();}
+ internal void Menu(params string[] path){ToolStripItemCollection items=Client.MainMenuStrip.Items;ToolStripMenuItem item=null;
+  foreach(var p in path){item=items.OfType<ToolStripMenuItem>().First(i=>i.Text==p);items=item.DropDownItems;}item.PerformClick();Pump();}
+ internal ListBox List=>Find<ListBox>(Client);
+ internal string[] Names=>List.Items.Cast<Source>().Select(s=>s.Name).ToArray();
+ internal void Select(int index){List.SelectedIndex=index;Pump();}
+ internal Project Saved=>Storage.Load(Path.Combine(Folder,"project.json"));
+ internal string Status=>Client.Controls.OfType<Label>().First().Text;
+ internal static void Pump(){for(int i=0;i<5;i++){Application.DoEvents();Thread.Sleep(10);}}
+ internal void Wait(Func<bool> condition,string what="condition"){var end=DateTime.UtcNow.AddSeconds(15);while(!condition()){Assert.True(DateTime.UtcNow<end,"Timed out waiting for "+what);Application.DoEvents();Thread.Sleep(20);}}
+ /// <summary>Waits until the queued answers have all been used.</summary>
+ internal void Answered()=>Wait(()=>answers.Count==0,"the dialogs");
+ /// <summary>Starts a program from the repository (the stand-in phone, say); it is stopped at the end.</summary>
+ internal Process Run(string file,string arguments){var p=Process.Start(new ProcessStartInfo(file,arguments){UseShellExecute=false,WorkingDirectory=Root,RedirectStandardOutput=true});processes.Add(p);return p;}
+ /// <summary>
+ /// Puts a wrapper for a stand-in in stubs/ first on PATH: it appends its arguments and what the
+ /// stand-in prints to the returned log file, then ends as the stand-in ended.
+ /// </summary>
+ internal string Spy(string name){var dir=Path.Combine(Folder,"spy");Directory.CreateDirectory(dir);var log=Path.Combine(dir,name+".log");var script=Path.Combine(dir,name);
+  File.WriteAllText(script,"#!/bin/sh\necho \"$*\" >> '"+log+"'\nout=$('"+Path.Combine(Root,"stubs",name)+"' \"$@\");code=$?\necho \"$out\" | tee -a '"+log+"'\nexit $code\n");Process.Start("chmod","+x '"+script+"'").WaitForExit();
+  Environment.SetEnvironmentVariable("PATH",dir+":"+Environment.GetEnvironmentVariable("PATH"));return log;}
+ public void Dispose()
+ {
+  if(Client!=null&&!Client.IsDisposed){Client.Close();Client.Dispose();}
+  timer.Stop();timer.Dispose();Pump();
+  foreach(var p in processes){try{p.Kill();}catch(Exception){}p.Dispose();}
+  Environment.SetEnvironmentVariable("PATH",string.Join(":",Environment.GetEnvironmentVariable("PATH").Split(':').Where(d=>!d.StartsWith(Path.GetTempPath()+"camport-"))));
+  L.Language="tr";
+  try{Directory.Delete(Folder,true);}catch(Exception){}
+ }
+}
