@@ -37,7 +37,9 @@ static class L
   if(!catalogs.TryGetValue(Language,out catalog)){
    using(var stream=typeof(L).Assembly.GetManifestResourceStream("VelviLio.Locale."+Language)){
     if(stream==null)return text;
-    using(var reader=new StreamReader(stream))catalog=Storage.Json.Deserialize<Dictionary<string,string>>(reader.ReadToEnd());
+    // Not Storage.Json: Mono's JavaScriptSerializer trims object keys, which would lose the
+    // prefixes' trailing ": " and the spaces that the status texts end with.
+    catalog=(Dictionary<string,string>)new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(Dictionary<string,string>),new System.Runtime.Serialization.Json.DataContractJsonSerializerSettings{UseSimpleDictionaryFormat=true}).ReadObject(stream);
    }
    catalogs[Language]=catalog;
   }

@@ -20,7 +20,7 @@ sealed class Studio : IDisposable
  internal string Output=>Path.Combine(Folder,"out");
  internal Client Client;
  internal readonly List<string> Messages=new List<string>();
- readonly Queue<Func<Form,bool>> answers=new Queue<Func<Form,bool>>();
+ readonly Queue<(bool message,Func<Form,bool> answer)> answers=new Queue<(bool,Func<Form,bool>)>();
  readonly System.Windows.Forms.Timer timer=new System.Windows.Forms.Timer{Interval=50};
  readonly HashSet<Form> done=new HashSet<Form>();
  readonly List<Process> processes=new List<Process>();
@@ -35,24 +35,33 @@ sealed class Studio : IDisposable
   if(open)Open();
  }
  internal void Open(){Client=new Client(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"obs"),false);Client.Show();Pump();}
+ /// <summary>
+ /// Runs on each timer tick, also inside modal loops: the newest open dialog gets the next answer
+ /// (a message box only one queued with Reply; it is recorded in Messages either way) or, with none
+ /// for it, is closed.
+ /// </summary>
  void Tick(object sender,EventArgs e)
  {
-  if(current!=null&&!current.IsDisposed&&current.Visible){if(answers.Count>0&&answers.Peek()(current)){answers.Dequeue();done.Add(current);current=null;}return;}
-  current=Application.OpenForms.Cast<Form>().LastOrDefault(f=>f!=Client&&f.Visible&&!done.Contains(f));
-  if(current==null)return;
-  var text=current.GetType().GetField("msgbox_text",BindingFlags.NonPublic|BindingFlags.Instance)?.GetValue(current);
-  if(text!=null)Messages.Add(current.Text+": "+text);
-  if(answers.Count==0){done.Add(current);var f=current;current=null;f.BeginInvoke(new Action(f.Close));}
+  var top=Application.OpenForms.Cast<Form>().LastOrDefault(f=>f!=Client&&f.Visible&&!done.Contains(f));
+  if(top==null)return;
+  var text=top.GetType().GetField("msgbox_text",BindingFlags.NonPublic|BindingFlags.Instance)?.GetValue(top);
+  if(top!=current){current=top;if(text!=null)Messages.Add(top.Text+": "+text);}
+  if(answers.Count==0||answers.Peek().message!=(text!=null)){done.Add(top);top.BeginInvoke(new Action(top.Close));}
+  else if(answers.Peek().answer(top)){answers.Dequeue();done.Add(top);}
  }
- /// <summary>Queues an answer for the next dialog.</summary>
- internal Studio Answer(Func<Form,bool> answer){answers.Enqueue(answer);return this;}
+ /// <summary>Queues an answer for the next dialog; it is asked again on each tick until it returns true.</summary>
+ internal Studio Answer(Func<Form,bool> answer){answers.Enqueue((false,answer));return this;}
  /// <summary>Answers a Fields dialog: sets each key to its value, then presses Tamam.</summary>
  internal Studio Fill(params object[] pairs)=>Answer(f=>{var fields=(Dictionary<string,Control>)typeof(Fields).GetField("fields",BindingFlags.NonPublic|BindingFlags.Instance).GetValue(f);
   for(int i=0;i<pairs.Length;i+=2){var c=fields[(string)pairs[i]];object v=pairs[i+1];
    if(c is ComboBox box)box.SelectedItem=v;else if(c is CheckBox check)check.Checked=(bool)v;else if(c is StudioNumber n)n.Value=Convert.ToDecimal(v);else c.Text=(string)v;}
   Press(f,"Tamam");return true;});
- /// <summary>Presses the dialog's button with that text (a message box's own buttons too).</summary>
- internal Studio Reply(string button)=>Answer(f=>{Press(f,button);return true;});
+ /// <summary>Answers a file dialog: types the path as the file name and presses Save or Open.</summary>
+ internal Studio Choose(string path)=>Answer(f=>{All<ComboBox>(f).First(c=>c.GetType()==typeof(ComboBox)&&c.DropDownStyle==ComboBoxStyle.DropDown).Text=path;
+  f.BeginInvoke(new Action(All<Button>(f).First(b=>b.Text=="Save"||b.Text=="Open").PerformClick));return true;});
+ /// <summary>Presses a button of the next message box.</summary>
+ internal Studio Reply(string button){answers.Enqueue((true,f=>{Press(f,button);return true;}));return this;}
+ /// <summary>Presses the button with that text.</summary>
  internal static void Press(Control root,string text)=>root.BeginInvoke(new Action(Find<Button>(root,text).PerformClick));
  internal static T Find<T>(Control root,string text=null) where T:Control=>All<T>(root).FirstOrDefault(c=>text==null||c.Text.Replace("&","")==text)??throw new Exception(typeof(T).Name+" not found: "+text);
  internal static IEnumerable<T> All<T>(Control root) where T:Control{foreach(Control c in root.Controls){if(c is T t)yield return t;foreach(var d in All<T>(c))yield return d;}}
@@ -62,6 +71,10 @@ sealed class Studio : IDisposable
  internal ListBox List=>Find<ListBox>(Client);
  internal string[] Names=>List.Items.Cast<Source>().Select(s=>s.Name).ToArray();
  internal void Select(int index){List.SelectedIndex=index;Pump();}
+ internal static void Key(Control control,Keys key){typeof(Control).GetMethod("OnKeyDown",BindingFlags.NonPublic|BindingFlags.Instance).Invoke(control,new object[]{new KeyEventArgs(key)});Pump();}
+ internal static string Scene(params Source[] sources)=>Storage.Json.Serialize(new Project{Sources=sources.ToList()});
+ internal static Source Text(string name)=>new Source{Name=name,Type="text_gdiplus_v3"};
+ internal static Source Phone(string name,int port,string serial="wifi")=>new Source{Name=name,Settings=new Dictionary<string,object>{{"ip_address","127.0.0.1"},{"port",port},{"selected_device",serial}}};
  internal Project Saved=>Storage.Load(Path.Combine(Folder,"project.json"));
  internal string Status=>Client.Controls.OfType<Label>().First().Text;
  internal static void Pump(){for(int i=0;i<5;i++){Application.DoEvents();Thread.Sleep(10);}}
