@@ -34,7 +34,9 @@ sealed class Studio : IDisposable
   L.Initialize(Folder);timer.Tick+=Tick;timer.Start();
   if(open)Open();
  }
- internal void Open(){Client=new Client(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"obs"),false);Client.Show();Pump();}
+ /// <summary>Every text that the status line has shown since the window opened.</summary>
+ internal readonly List<string> StatusTexts=new List<string>();
+ internal void Open(){Client=new Client(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"obs"),false);var status=Client.Controls.OfType<Label>().First();status.TextChanged+=delegate{StatusTexts.Add(status.Text);};Client.Show();Pump();}
  /// <summary>
  /// Runs on each timer tick, also inside modal loops: the newest open dialog gets the next answer
  /// (a message box only one queued with Reply; it is recorded in Messages either way) or, with none
@@ -51,14 +53,24 @@ sealed class Studio : IDisposable
  }
  /// <summary>Queues an answer for the next dialog; it is asked again on each tick until it returns true.</summary>
  internal Studio Answer(Func<Form,bool> answer){answers.Enqueue((false,answer));return this;}
+ /// <summary>What the last Fields dialog showed in each field before Fill changed it.</summary>
+ internal readonly Dictionary<string,string> Shown=new Dictionary<string,string>();
  /// <summary>Answers a Fields dialog: sets each key to its value, then presses Tamam.</summary>
  internal Studio Fill(params object[] pairs)=>Answer(f=>{var fields=(Dictionary<string,Control>)typeof(Fields).GetField("fields",BindingFlags.NonPublic|BindingFlags.Instance).GetValue(f);
+  foreach(var field in fields)Shown[field.Key]=field.Value.Text;
   for(int i=0;i<pairs.Length;i+=2){var c=fields[(string)pairs[i]];object v=pairs[i+1];
    if(c is ComboBox box)box.SelectedItem=v;else if(c is CheckBox check)check.Checked=(bool)v;else if(c is StudioNumber n)n.Value=Convert.ToDecimal(v);else c.Text=(string)v;}
   Press(f,"Tamam");return true;});
  /// <summary>Answers a file dialog: types the path as the file name and presses Save or Open.</summary>
  internal Studio Choose(string path)=>Answer(f=>{All<ComboBox>(f).First(c=>c.GetType()==typeof(ComboBox)&&c.DropDownStyle==ComboBoxStyle.DropDown).Text=path;
   f.BeginInvoke(new Action(All<Button>(f).First(b=>b.Text=="Save"||b.Text=="Open").PerformClick));return true;});
+ /// <summary>Presses a button of the next dialog and closes it; what the button started goes on.</summary>
+ internal Studio Tap(string button)=>Answer(f=>{Press(f,button);f.BeginInvoke(new Action(f.Close));return true;});
+ /// <summary>Answers DevicePicker: once its search has listed a matching phone, selects it and presses Bağlan.</summary>
+ internal Studio Pick(Func<Device,bool> match)=>Answer(f=>{var list=Find<ListBox>(f);var device=list.Items.OfType<Device>().FirstOrDefault(match);
+  if(device==null)return false;list.SelectedItem=device;Press(f,"Bağlan");return true;});
+ /// <summary>Answers DevicePicker with Wi-Fi IP kullan once its search has ended.</summary>
+ internal Studio UseWifiIp()=>Answer(f=>{if(!Find<Button>(f,"Listeyi yenile").Enabled)return false;Press(f,"Wi-Fi IP kullan");return true;});
  /// <summary>Presses a button of the next message box.</summary>
  internal Studio Reply(string button){answers.Enqueue((true,f=>{Press(f,button);return true;}));return this;}
  /// <summary>Presses the button with that text.</summary>
