@@ -19,7 +19,7 @@ public class ProjectFileTests
    File.WriteAllText(file,"{\"Version\":1,\"Width\":1920,\"Height\":1080,\"Fps\":29,\"Sources\":[]}");
    studio.Choose(file).Menu("Dosya","Projeyi içe aktar…");
    Assert.Equal("CamPort.Client: Unsupported project video settings.",studio.Messages.Single());
-   Assert.Equal(new[]{"A","P"},studio.Names);Assert.Equal(2,studio.Saved.Sources.Count);
+   Assert.Equal(new[]{"A","P"},studio.Names);Assert.Equal(2,studio.Saved.Sources.Count);Assert.Equal(1,Native.cp_source_ready(1));
   }
   finally{File.Delete(file);}
  }

@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 public class StartTests
@@ -16,5 +19,19 @@ public class StartTests
    Assert.Equal(new[]{"Logo"},studio.Names);
    Assert.StartsWith("30.0 FPS   ·   1 görüntü kaynağı hazır",studio.Status);
   }
+ }
+ 
+ [Fact]
+ public void StartRunsTheSelfTestOnTheEngineAndEndsCleanly()
+ {
+  using var s=new Studio(open:false);
+  string exe=Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"CamPort.Client.exe"),failure=Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"self-test-failure.txt");
+  File.Delete(failure);
+  var start=new ProcessStartInfo("mono","\""+exe+"\" --self-test"){UseShellExecute=false};start.EnvironmentVariables["XDG_DATA_HOME"]=s.Folder;
+  using(var program=Process.Start(start)){Assert.True(program.WaitForExit(60000));Assert.Equal(1,program.ExitCode);}
+  Assert.StartsWith("System.Exception: Rendered image pixel verification failed",File.ReadAllText(failure));
+  string data=Path.Combine(s.Folder,"CamPort.Client");
+  Assert.EndsWith("Clean shutdown",File.ReadAllText(Directory.GetFiles(Path.Combine(data,"logs"),"*-app.log").Single()).Trim());
+  Assert.False(File.Exists(Path.Combine(data,"session.active")));
  }
 }

@@ -25,6 +25,7 @@ sealed class Studio : IDisposable
  readonly HashSet<Form> done=new HashSet<Form>();
  readonly List<Process> processes=new List<Process>();
  Form current;
+ DateTime since;
 
  internal Studio(string project=null,bool open=true)
  {
@@ -47,7 +48,10 @@ sealed class Studio : IDisposable
   var top=Application.OpenForms.Cast<Form>().LastOrDefault(f=>f!=Client&&f.Visible&&!done.Contains(f));
   if(top==null)return;
   var text=top.GetType().GetField("msgbox_text",BindingFlags.NonPublic|BindingFlags.Instance)?.GetValue(top);
-  if(top!=current){current=top;if(text!=null)Messages.Add(top.Text+": "+text);}
+  if(top!=current){current=top;since=DateTime.UtcNow;if(text!=null)Messages.Add(top.Text+": "+text);}
+  // A dialog that its answer can't finish within 15 s is closed and the answers are dropped, so
+  // the test fails on its assertions instead of hanging.
+  if(DateTime.UtcNow-since>TimeSpan.FromSeconds(15)){answers.Clear();Messages.Add("Unanswered: "+top.Text);}
   if(answers.Count==0||answers.Peek().message!=(text!=null)){done.Add(top);top.BeginInvoke(new Action(top.Close));}
   else if(answers.Peek().answer(top)){answers.Dequeue();done.Add(top);}
  }
