@@ -49,7 +49,7 @@ sealed class Studio : IDisposable
   if(top==null)return;
   var text=top.GetType().GetField("msgbox_text",BindingFlags.NonPublic|BindingFlags.Instance)?.GetValue(top);
   if(top!=current){current=top;since=DateTime.UtcNow;if(text!=null)Messages.Add(top.Text+": "+text);}
-  // A dialog that its answer can't finish within 15 s is closed and the answers are dropped, so
+  // A dialog whose answer can't finish within 15 s is closed and the answers are dropped, so
   // the test fails on its assertions instead of hanging.
   if(DateTime.UtcNow-since>TimeSpan.FromSeconds(15)){answers.Clear();Messages.Add("Unanswered: "+top.Text);}
   if(answers.Count==0||answers.Peek().message!=(text!=null)){done.Add(top);top.BeginInvoke(new Action(top.Close));}
@@ -101,7 +101,7 @@ sealed class Studio : IDisposable
  internal Process Run(string file,string arguments){var p=Process.Start(new ProcessStartInfo(file,arguments){UseShellExecute=false,WorkingDirectory=Root,RedirectStandardOutput=true});processes.Add(p);return p;}
  /// <summary>
  /// Puts a wrapper for a stand-in in stubs/ first on PATH: it appends its arguments and what the
- /// stand-in prints to the returned log file, then ends as the stand-in ended.
+ /// stand-in prints to the returned log file, passes that output on, and ends as the stand-in ended.
  /// </summary>
  internal string Spy(string name){var dir=Path.Combine(Folder,"spy");Directory.CreateDirectory(dir);var log=Path.Combine(dir,name+".log");var script=Path.Combine(dir,name);
   File.WriteAllText(script,"#!/bin/sh\necho \"$*\" >> '"+log+"'\nout=$('"+Path.Combine(Root,"stubs",name)+"' \"$@\");code=$?\necho \"$out\" | tee -a '"+log+"'\nexit $code\n");Process.Start("chmod","+x '"+script+"'").WaitForExit();
