@@ -37,7 +37,8 @@ sealed class Studio : IDisposable
  }
  /// <summary>Every text that the status line has shown since the window opened.</summary>
  internal readonly List<string> StatusTexts=new List<string>();
- internal void Open(){Client=new Client(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"obs"),false);var status=Client.Controls.OfType<Label>().First();status.TextChanged+=delegate{StatusTexts.Add(status.Text);};Client.Show();Pump();}
+ Label status;
+ internal void Open(){Client=new Client(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"obs"),false);status=Client.Controls.OfType<Label>().First();status.TextChanged+=delegate{StatusTexts.Add(status.Text);};Client.Show();Pump();}
  /// <summary>
  /// Runs on each timer tick, also inside modal loops: the newest open dialog gets the next answer
  /// (a message box only one queued with Reply; it is recorded in Messages either way) or, with none
@@ -92,7 +93,7 @@ sealed class Studio : IDisposable
  internal static Source Text(string name)=>new Source{Name=name,Type="text_gdiplus_v3"};
  internal static Source Phone(string name,int port,string serial="wifi")=>new Source{Name=name,Settings=new Dictionary<string,object>{{"ip_address","127.0.0.1"},{"port",port},{"selected_device",serial}}};
  internal Project Saved=>Storage.Load(Path.Combine(Folder,"project.json"));
- internal string Status=>Client.Controls.OfType<Label>().First().Text;
+ internal string Status=>status.Text;
  internal static void Pump(){for(int i=0;i<5;i++){Application.DoEvents();Thread.Sleep(10);}}
  internal void Wait(Func<bool> condition,string what="condition"){var end=DateTime.UtcNow.AddSeconds(15);while(!condition()){Assert.True(DateTime.UtcNow<end,"Timed out waiting for "+what);Application.DoEvents();Thread.Sleep(20);}}
  /// <summary>Waits until the queued answers have all been used.</summary>
