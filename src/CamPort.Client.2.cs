@@ -258,10 +258,11 @@ internal static class StudioTheme
     internal static Image Logo()
     {
         using (Stream stream = typeof(StudioTheme).Assembly.GetManifestResourceStream("CamPort.Logo"))
+        using (Bitmap resource = stream == null ? null : new Bitmap(stream))
         {
-            // The stream is closed on return while the Bitmap lives on. Returns null when the
-            // resource is absent.
-            return stream == null ? null : new Bitmap(stream); // the caller owns and must dispose it
+            // GDI+ needs a Bitmap's stream for its whole life, so the copy, which needs none, is
+            // returned before both close. Returns null when the resource is absent.
+            return resource == null ? null : new Bitmap(resource); // the caller owns and must dispose it
         }
     }
 

@@ -475,7 +475,7 @@ internal sealed class Client : StudioForm
   var listButtons=new FlowLayoutPanel{Dock=DockStyle.Bottom,Height=42,WrapContents=false};
   var addButton=Button("+ Cihaz ekle",()=>{},false);addButton.Click+=(async(_,__)=>await Guard(Discover));addButton.Width=115;listButtons.Controls.Add(addButton);
   // Single-character arrow buttons get a narrow width.
-  foreach(var item in new[]{Button("+ Diğer",AddOther),Button("− Kaldır",Remove),Button("Görünürlük",(()=>{var s=Selected();s.Visible=!s.Visible;Apply(sources.SelectedIndex);RefreshList(sources.SelectedIndex);Save();})),Button("↑",(()=>Reorder(1))),Button("↓",(()=>Reorder(-1)))})
+  foreach(var item in new[]{Button("+ Diğer",AddOther),Button("− Kaldır",Remove),Button("Görünürlük",(()=>{var s=Selected();s.Visible=!s.Visible;Apply(sources.SelectedIndex);RefreshList(sources.SelectedIndex);Save();})),Button("↑",(()=>Reorder(-1))),Button("↓",(()=>Reorder(1)))})
   {item.Width=item.Text.Length<2?28:75;item.Margin=new Padding(3,0,0,0);listButtons.Controls.Add(item);}
   // BringToFront lets the Fill list dock after the bottom button row and not under it.
   sourceDock.Controls.Add(sources);sourceDock.Controls.Add(listButtons);sources.BringToFront();bottom.Controls.Add(sourceDock,0,0);

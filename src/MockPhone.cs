@@ -27,7 +27,7 @@ sealed class MockPhone:IDisposable
   try{
    // Clients are served one at a time. After 12 frames the socket closes and the loop waits for
    // the next connection.
-   while(!stopped){using(var client=listener.AcceptTcpClient()){
+   while(!stopped){using(var client=listener.AcceptTcpClient()){try{
     active=client;client.ReceiveTimeout=3000;client.SendTimeout=3000;client.NoDelay=true;
     using(var stream=client.GetStream()){
      var request=new MemoryStream();int c;
@@ -47,7 +47,7 @@ sealed class MockPhone:IDisposable
       for(int sent=0;sent<length;sent+=127)stream.Write(payload,sent,Math.Min(127,length-sent));Thread.Sleep(40);
      }
     }
-   }
+   }catch(Exception ex){if(!stopped)Failure=ex.ToString();}} // a client that fails or leaves early ends only its own turn
     active=null;
    }
   }catch(Exception ex){if(!stopped)Failure=ex.ToString();}
@@ -56,7 +56,7 @@ sealed class MockPhone:IDisposable
  {
   // Closing the listener and the active client unblocks AcceptTcpClient and any pending write, so
   // the worker can end within the wait.
-  stopped=true;listener.Stop();if(active!=null)active.Close();
+  stopped=true;listener.Stop();active?.Close();
   worker.Wait(4000);
  }
 }

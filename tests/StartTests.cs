@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 using Xunit;
 
 public class StartTests
@@ -32,5 +34,20 @@ public class StartTests
   string data=Path.Combine(s.Folder,"CamPort.Client");
   Assert.EndsWith("Clean shutdown",File.ReadAllText(Directory.GetFiles(Path.Combine(data,"logs"),"*-app.log").Single()).Trim());
   Assert.False(File.Exists(Path.Combine(data,"session.active")));
+ }
+
+ [Fact]
+ public void SelfTestPhoneServesTheNextClientAfterOneLeavesEarly()
+ {
+  using var phone=new MockPhone(new byte[300]);
+  var hello=Encoding.ASCII.GetBytes("GET /v5/video/avc/1920x1080\n");
+  using(var early=new TcpClient("127.0.0.1",phone.Port)){early.GetStream().Write(hello,0,hello.Length);early.GetStream().ReadByte();}
+  using(var next=new TcpClient("127.0.0.1",phone.Port){ReceiveTimeout=5000})
+  {
+   next.GetStream().Write(hello,0,hello.Length);
+   var received=new MemoryStream();next.GetStream().CopyTo(received);
+   Assert.Equal(12*(12+300),received.Length);
+  }
+  Assert.Equal(2,phone.Connections);
  }
 }

@@ -25,10 +25,10 @@ public class StudioJobTests
   using var s=new Studio(Studio.Scene(Studio.Text("A"),Studio.Text("B"),Studio.Text("C")));
   s.Select(0);s.Click("Görünürlük");
   Assert.Equal("○  A",s.List.Items[0].ToString());Assert.False(s.Saved.Sources[0].Visible);Assert.Equal(0,Native.cp_source_ready(0));
-  s.Click("↑");
+  s.Click("↓");
   Assert.Equal(new[]{"B","A","C"},s.Names);Assert.Equal(s.Names,s.Saved.Sources.Select(x=>x.Name));
   Assert.Equal((1,0),(Native.cp_source_ready(0),Native.cp_source_ready(1)));
-  s.Click("↓");s.Click("↓");
+  s.Click("↑");s.Click("↑");
   Assert.Equal(new[]{"A","B","C"},s.Names);Assert.Equal(0,Native.cp_source_ready(0));
   s.Click("− Kaldır");
   Assert.Equal(new[]{"B","C"},s.Names);Assert.Equal(s.Names,s.Saved.Sources.Select(x=>x.Name));
