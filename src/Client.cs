@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using CamPortStudio;
 
-// COMPLETE STUDIO WORKSPACE
 internal sealed class Client : StudioForm
 {
  Project project=new Project();
@@ -27,7 +26,7 @@ internal sealed class Client : StudioForm
  readonly bool selfTest;
  bool minimizeToTray=true;
  readonly FlowLayoutPanel mixer=new FlowLayoutPanel{Dock=DockStyle.Fill,AutoScroll=true,FlowDirection=FlowDirection.TopDown,WrapContents=false};
- readonly Label selection=new Label{Tag="KeepUserText",AutoSize=false,Width=250,Height=38,TextAlign=ContentAlignment.MiddleLeft,AutoEllipsis=true};
+ readonly Label selection=new Label{Tag=L.KeepText,AutoSize=false,Width=250,Height=38,TextAlign=ContentAlignment.MiddleLeft,AutoEllipsis=true};
  string savedPath { get { return Path.Combine(Storage.Folder,"project.json"); } }
  internal Client(string obsRoot,bool test){
   SuspendLayout();root=obsRoot;selfTest=test;

@@ -22,7 +22,7 @@ internal sealed class SourceVolumeControl : UserControl
         var top = new Panel {Dock = DockStyle.Top, Height = 24};
         // The Tag marks this label's text as user data; the source name is set once here and not
         // updated later.
-        top.Controls.Add(new Label {Tag = "KeepUserText", Text = source.Name, Dock = DockStyle.Fill, AutoEllipsis = true, TextAlign = ContentAlignment.MiddleLeft});
+        top.Controls.Add(new Label {Tag = L.KeepText, Text = source.Name, Dock = DockStyle.Fill, AutoEllipsis = true, TextAlign = ContentAlignment.MiddleLeft});
         top.Controls.Add(readout);
         var buttons = new FlowLayoutPanel {Dock = DockStyle.Right, Width = 64, Padding = new Padding(0, 14, 0, 0), WrapContents = false};
         MuteButton.Margin = Padding.Empty;
