@@ -36,7 +36,7 @@ internal sealed class Client : StudioForm
   if(!test&&File.Exists(savedPath))try{project=Storage.Load(savedPath);}catch(Exception ex){L.Show("Kayıtlı proje yüklenemedi: "+ex.Message);}
   // Minimizing to tray is on by default. Only a tray.txt that holds exactly "False" turns it off.
   minimizeToTray=!File.Exists(Path.Combine(Storage.Folder,"tray.txt"))||File.ReadAllText(Path.Combine(Storage.Folder,"tray.txt"))!="False";
-  Build();
+  BuildStudio();
   // cp_resize is valid only after cp_init has succeeded.
   preview.Resize+=((_,__)=>{if(initialized)Native.cp_resize(preview.Width,preview.Height);});
   // In self-test a failure is written to self-test-failure.txt and sets exit code 1 instead of
@@ -80,7 +80,7 @@ internal sealed class Client : StudioForm
  /// created. project.Sources is then replaced by the loaded list so list index i always matches
  /// native index i.
  /// </summary>
- void Build(){BuildStudio();}void Initialize(){Directory.CreateDirectory(Storage.Folder);string obsDll=Path.Combine(appDir,"camport-obs.dll"),dataDir=Path.Combine(appDir,"data");try{Native.Check(Native.cp_init(preview.Handle,Native.Utf8(root),Native.Utf8(obsDll),Native.Utf8(dataDir),Native.Utf8(Storage.Folder),project.Width,project.Height,project.Fps));}catch{Native.cp_shutdown();throw;}Diagnostics.Log("INFO","Engine initialized " + project.Width + "x" + project.Height + " @ " + project.Fps);initialized=true;Native.cp_resize(preview.Width,preview.Height);var problems=new System.Collections.Generic.List<string>();var loaded=new System.Collections.Generic.List<Source>();foreach(var s in project.Sources){try{Create(s);Apply(loaded.Count,s);loaded.Add(s);}catch(Exception ex){problems.Add(s.Name+": "+ex.Message);}}project.Sources=loaded;RefreshList(0);timer.Start();UpdateStatus();if(problems.Count>0)L.Show(this,string.Join("\n",problems),"Yüklenemeyen kaynaklar");}
+ void Initialize(){Directory.CreateDirectory(Storage.Folder);string obsDll=Path.Combine(appDir,"camport-obs.dll"),dataDir=Path.Combine(appDir,"data");try{Native.Check(Native.cp_init(preview.Handle,Native.Utf8(root),Native.Utf8(obsDll),Native.Utf8(dataDir),Native.Utf8(Storage.Folder),project.Width,project.Height,project.Fps));}catch{Native.cp_shutdown();throw;}Diagnostics.Log("INFO","Engine initialized " + project.Width + "x" + project.Height + " @ " + project.Fps);initialized=true;Native.cp_resize(preview.Width,preview.Height);var problems=new System.Collections.Generic.List<string>();var loaded=new System.Collections.Generic.List<Source>();foreach(var s in project.Sources){try{Create(s);Apply(loaded.Count,s);loaded.Add(s);}catch(Exception ex){problems.Add(s.Name+": "+ex.Message);}}project.Sources=loaded;RefreshList(0);timer.Start();UpdateStatus();if(problems.Count>0)L.Show(this,string.Join("\n",problems),"Yüklenemeyen kaynaklar");}
  /// <summary>
  /// A USB phone needs its forward set up before cp_add. Forwarding uses the video port plus one, so
  /// port 4747 forwards 4748. Wi-Fi sources skip this step.
@@ -101,7 +101,7 @@ internal sealed class Client : StudioForm
  /// created natively before it is appended, so a failed create leaves the list unchanged.
  /// </summary>
  void Add(Source s){if(project.Sources.Count>=32)throw new InvalidOperationException("En fazla 32 kaynak eklenebilir.");
-  string fixedName=s.Name;int number=2;while(project.Sources.Any(x=>x.Name==s.Name))s.Name=fixedName+" "+(number++);
+  string baseName=s.Name;int number=2;while(project.Sources.Any(x=>x.Name==s.Name))s.Name=baseName+" "+(number++);
   Diagnostics.Log("INFO","Add source type="+s.Type);
   s.Width=project.Width;s.Height=project.Height;Create(s);project.Sources.Add(s);Apply(project.Sources.Count-1);RefreshList(project.Sources.Count-1);Save();}
  Source Selected(){if(sources.SelectedIndex<0)throw new InvalidOperationException("Önce bir kaynak seçin.");return project.Sources[sources.SelectedIndex];}
@@ -161,19 +161,11 @@ internal sealed class Client : StudioForm
  void Volume(){var s=Selected();using(var f=new Fields("Ses · "+s.Name)){f.Number("volume","Ses (%)",(decimal)s.Volume*100,0,200,0);f.Check("muted","Sessiz",s.Muted);if(f.ShowDialog(this)!=DialogResult.OK)return;s.Volume=f.Num("volume")/100f;s.Muted=f.Bool("muted");Native.cp_volume(sources.SelectedIndex,s.Volume,s.Muted?1:0);Save();}}
  async Task Discover()
  {
-  var f = new DevicePicker();
-  try
+  using (var f = new DevicePicker())
   {
    if (f.ShowDialog(this) == DialogResult.OK)
    {
     Phone(f.SelectedDevice);
-   }
-  }
-  finally
-  {
-   if (f != null)
-   {
-    f.Dispose();
    }
   }
   await Task.FromResult(0);
@@ -500,7 +492,7 @@ internal sealed class Client : StudioForm
   {
    // IndexOf is looked up when the callback runs, so the volume reaches the right native index
    // after a reorder.
-   var current=source;SourceVolumeControl c=new SourceVolumeControl(current,(()=>{if(initialized)Native.cp_volume(project.Sources.IndexOf(current),current.Volume,current.Muted?1:0);Save();}));c.Width=Math.Max(200,mixer.ClientSize.Width-24);mixer.Controls.Add(c);
+   SourceVolumeControl c=new SourceVolumeControl(source,(()=>{if(initialized)Native.cp_volume(project.Sources.IndexOf(source),source.Volume,source.Muted?1:0);Save();}));c.Width=Math.Max(200,mixer.ClientSize.Width-24);mixer.Controls.Add(c);
   }
  }
  void PhoneControls(){

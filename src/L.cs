@@ -79,8 +79,7 @@ static class L
    if(!controls.TryGetValue(control,out b)){
     b=new TextBinding{Raw=control.Text};
     controls.Add(control,b);
-    var captured=b;
-    control.TextChanged+=delegate{if(captured.Updating)return;captured.Raw=control.Text;Refresh(control,captured);};
+    control.TextChanged+=delegate{if(b.Updating)return;b.Raw=control.Text;Refresh(control,b);};
     // Children added later are translated as they arrive, so dynamically built panels follow the
     // language.
     control.ControlAdded+=delegate(object sender,ControlEventArgs e){Apply(e.Control);};
@@ -98,8 +97,7 @@ static class L
   if(!items.TryGetValue(item,out b)){
    b=new TextBinding{Raw=item.Text};
    items.Add(item,b);
-   var captured=b;
-   item.TextChanged+=delegate{if(captured.Updating)return;captured.Raw=item.Text;captured.Updating=true;try{item.Text=T(captured.Raw);}finally{captured.Updating=false;}};
+   item.TextChanged+=delegate{if(b.Updating)return;b.Raw=item.Text;b.Updating=true;try{item.Text=T(b.Raw);}finally{b.Updating=false;}};
   }
   b.Updating=true;try{item.Text=T(b.Raw);}finally{b.Updating=false;}
   var menu=item as ToolStripMenuItem;

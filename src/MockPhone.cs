@@ -20,7 +20,7 @@ sealed class MockPhone:IDisposable
  internal MockPhone(byte[] frame)
  {
   payload=frame;listener.Start();Port=((IPEndPoint)listener.LocalEndpoint).Port;
-  worker=Task.Run(new Action(Serve));
+  worker=Task.Run(Serve);
  }
  void Serve()
  {

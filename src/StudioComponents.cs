@@ -38,8 +38,8 @@ sealed class Fields:StudioForm {private TableLayoutPanel grid;private readonly D
  /// <summary>
  /// The folder button writes into the field named by key, so that field must be added first.
  /// </summary>
- internal void FolderButton(string key){Button button=StudioTheme.Button("Klasör seç…",delegate{FolderBrowserDialog dialog=new FolderBrowserDialog{SelectedPath=fields[key].Text};
-  using(dialog) if(dialog.ShowDialog(this)==DialogResult.OK)fields[key].Text=dialog.SelectedPath;});Add(Guid.NewGuid().ToString(),"",button,52);}
+ internal void FolderButton(string key){Button button=StudioTheme.Button("Klasör seç…",delegate{
+  using(var dialog=new FolderBrowserDialog{SelectedPath=fields[key].Text}) if(dialog.ShowDialog(this)==DialogResult.OK)fields[key].Text=dialog.SelectedPath;});Add(Guid.NewGuid().ToString(),"",button,52);}
  internal void TextField(string key,string label,string value){Add(key,label,new StudioTextBox{Text=value},52);}
  /// <summary>
  /// Items are stored as the raw values; only their display text is mapped. Str returns the raw
